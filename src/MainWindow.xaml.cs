@@ -1,0 +1,204 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+using Unitronics.ComDriver;
+using Unitronics.ComDriver.Messages;
+using System.Windows.Forms;
+using Unitronics.ComDriver.Messages.DataRequest;
+
+namespace MDrw
+{
+   /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        #region Private Segment
+        static Ethernet _ether;
+        static PLC _plc;
+        static DataRequest.ReadWriteRequest[] _readWriteRequests;
+        #endregion
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            cmbRegistrType.Items.Clear();
+            cmbRegistrType.Items.Add(OperandTypes.Int32);
+            cmbRegistrType.Items.Add(OperandTypes.Bool);
+        }
+
+        #region Connect Disconnect
+        /// <summary>
+        /// Returns 0 on success and 1 after showing an error box. Callers only compare against 1.
+        /// </summary>
+        public static int Connect(string IPAdressSystem)
+        {
+
+            try
+            {
+               
+                //get plc parameters
+                _ether = new Ethernet(IPAdressSystem, 20256, EthProtocol.TCP, 3, 3000);
+
+                //connect to plc
+                _plc = PLCFactory.GetPLC(_ether, 0);
+
+                // The array holds one request slot that each read or write overwrites, since every
+                // request asks for a single operand.
+                _readWriteRequests = new ReadWriteRequest[1];
+
+                return 0;
+            }
+
+            catch (Exception c)
+            {
+                System.Windows.Forms.MessageBox.Show("Error connecting to machine " + c.Message);
+                return 1;
+
+            }
+        }
+
+        public static string PerformRead(UInt16 address, OperandTypes datatype)
+        {
+            string returnMessage = "";
+            try
+            {
+                ReadOperands req0 = new ReadOperands
+                {
+
+                    NumberOfOperands = 1,
+
+                    OperandType = datatype,
+                    StartAddress = address
+
+                };
+                _readWriteRequests[0] = req0;
+                // The PLC object is fetched again from the same Ethernet channel right before the
+                // request, so a read does not rely on the _plc left by Connect.
+                _plc = PLCFactory.GetPLC(_ether, 0);
+                _plc.ReadWrite(ref _readWriteRequests);
+                object[] values;
+                values = _readWriteRequests[0].ResponseValues as object[];
+                // Int32 values come back scaled by ten and are shown divided by ten, e.g. a raw
+                // 235 reads as "23.5". Address 70 is the one Int32 register shown raw.
+                if ((datatype == OperandTypes.Int32) && (address != 70))
+                {
+                    returnMessage = (Convert.ToDouble(values[0]) / 10.0).ToString();
+                }
+                else returnMessage = values[0].ToString();
+                return returnMessage;
+            }
+            catch (Exception e1)
+            {
+                // returnMessage starts as "" and is never null, so this branch always returns ""
+                // and the exception text is not shown; a failed read leaves the Value box empty.
+                if (returnMessage != null)
+                {
+                    return returnMessage;
+                }
+                else return e1.Message;
+                
+            }
+        }
+
+        public static string PerformWrite(UInt16 address, OperandTypes datatype, object[] values)
+        {
+            try
+            {
+
+                WriteOperands req = new WriteOperands
+                {
+                    OperandType = datatype,
+                    NumberOfOperands = 1,
+                    StartAddress = address
+                };
+                if (datatype == OperandTypes.Bool)
+                    req.Values = values;
+
+                else
+                {
+                    // Unlike the read path, nothing multiplies by ten here, so the number typed is
+                    // sent as it stands. The text is converted to a double first, so input that is
+                    // not numeric throws and ends in the catch below.
+                    values[0] = Convert.ToDouble(values[0]);
+                    req.Values = values;
+                }
+
+                _readWriteRequests[0] = req;
+                if (_plc != null)
+                {
+                    _plc.ReadWrite(ref _readWriteRequests);
+
+                }
+                else
+                {
+                    return "PLC Is null";
+                }
+                return "";
+            }
+            catch
+            {
+                return "Error writing MI";
+            }
+        }
+
+        public static void Disconnect()
+        {
+            try
+            {
+
+                // If _plc.Disconnect throws, the catch returns before the Ethernet channel is
+                // closed and both fields are cleared.
+                _plc.Disconnect();
+
+                _ether.Disconnect();
+
+                _ether = null;
+
+                _plc = null;
+
+                return;
+
+            }
+
+            catch
+            {
+                return;
+            }
+
+        }
+        #endregion
+
+        private void btnGetValue_Click(object sender, RoutedEventArgs e)
+        {
+            if ((txtIP.Text == string.Empty) || (txtRegistrNumber.Text == string.Empty))
+                System.Windows.MessageBox.Show("Please set IP & indicator number!!");
+            else
+            {
+                if (Connect(txtIP.Text) != 1)
+                {
+                    // The combo box has no default item, so SelectedItem is null until the user
+                    // picks a type, and the cast throws before any read.
+                    txtGet.Text = PerformRead(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem);
+                    Disconnect();
+                }
+            }
+        }
+
+        private void btnSetValue_Click(object sender, RoutedEventArgs e)
+        {
+            if ((txtIP.Text == string.Empty) || (txtRegistrNumber.Text == string.Empty) || (txtSet.Text == string.Empty))
+                System.Windows.MessageBox.Show("Please set IP, value & indicator number!!");
+            else
+            {
+                if (Connect(txtIP.Text) != 1)
+                {
+                    // The result string is dropped, so write failures are never shown to the user.
+                    PerformWrite(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem, new object[] { txtSet.Text });
+                    Disconnect();
+                }
+            }
+        }
+    }
+}
