@@ -17,7 +17,7 @@ namespace MDrw
         #region Private Segment
         static Ethernet _ether;
         static PLC _plc;
-        static DataRequest.ReadWriteRequest[] _readWriteRequests;
+        static ReadWriteRequest[] _readWriteRequests;
         #endregion
 
         public MainWindow()
