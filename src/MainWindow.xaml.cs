@@ -26,6 +26,7 @@ namespace MDrw
             cmbRegistrType.Items.Clear();
             cmbRegistrType.Items.Add(OperandTypes.Int32);
             cmbRegistrType.Items.Add(OperandTypes.Bool);
+            cmbRegistrType.SelectedIndex = 0;
         }
 
         #region Connect Disconnect
@@ -61,7 +62,7 @@ namespace MDrw
 
         public static string PerformRead(UInt16 address, OperandTypes datatype)
         {
-            string returnMessage = "";
+            string returnMessage = null;
             try
             {
                 ReadOperands req0 = new ReadOperands
@@ -91,8 +92,6 @@ namespace MDrw
             }
             catch (Exception e1)
             {
-                // returnMessage starts as "" and is never null, so this branch always returns ""
-                // and the exception text is not shown; a failed read leaves the Value box empty.
                 if (returnMessage != null)
                 {
                     return returnMessage;
@@ -178,8 +177,6 @@ namespace MDrw
             {
                 if (Connect(txtIP.Text) != 1)
                 {
-                    // The combo box has no default item, so SelectedItem is null until the user
-                    // picks a type, and the cast throws before any read.
                     txtGet.Text = PerformRead(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem);
                     Disconnect();
                 }
@@ -194,9 +191,10 @@ namespace MDrw
             {
                 if (Connect(txtIP.Text) != 1)
                 {
-                    // The result string is dropped, so write failures are never shown to the user.
-                    PerformWrite(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem, new object[] { txtSet.Text });
+                    string writeResult = PerformWrite(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem, new object[] { txtSet.Text });
                     Disconnect();
+                    if (writeResult != string.Empty)
+                        System.Windows.MessageBox.Show(writeResult);
                 }
             }
         }
