@@ -117,10 +117,10 @@ namespace MDrw
 
                 else
                 {
-                    // Unlike the read path, nothing multiplies by ten here, so the number typed is
-                    // sent as it stands. The text is converted to a double first, so input that is
-                    // not numeric throws and ends in the catch below.
-                    values[0] = Convert.ToDouble(values[0]);
+                    // The number is typed as the read path shows it, so it is multiplied by ten,
+                    // except at address 70, which is shown raw. The text is converted to a double
+                    // first, so input that is not numeric throws and ends in the catch below.
+                    values[0] = Convert.ToDouble(values[0]) * ((address != 70) ? 10.0 : 1.0);
                     req.Values = values;
                 }
 
@@ -171,13 +171,14 @@ namespace MDrw
 
         private void btnGetValue_Click(object sender, RoutedEventArgs e)
         {
-            if ((txtIP.Text == string.Empty) || (txtRegistrNumber.Text == string.Empty))
+            UInt16 address;
+            if ((txtIP.Text == string.Empty) || !UInt16.TryParse(txtRegistrNumber.Text, out address))
                 System.Windows.MessageBox.Show("Please set IP & indicator number!!");
             else
             {
                 if (Connect(txtIP.Text) != 1)
                 {
-                    txtGet.Text = PerformRead(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem);
+                    txtGet.Text = PerformRead(address, (OperandTypes)cmbRegistrType.SelectedItem);
                     Disconnect();
                 }
             }
@@ -185,13 +186,14 @@ namespace MDrw
 
         private void btnSetValue_Click(object sender, RoutedEventArgs e)
         {
-            if ((txtIP.Text == string.Empty) || (txtRegistrNumber.Text == string.Empty) || (txtSet.Text == string.Empty))
+            UInt16 address;
+            if ((txtIP.Text == string.Empty) || !UInt16.TryParse(txtRegistrNumber.Text, out address) || (txtSet.Text == string.Empty))
                 System.Windows.MessageBox.Show("Please set IP, value & indicator number!!");
             else
             {
                 if (Connect(txtIP.Text) != 1)
                 {
-                    string writeResult = PerformWrite(Convert.ToUInt16(txtRegistrNumber.Text), (OperandTypes)cmbRegistrType.SelectedItem, new object[] { txtSet.Text });
+                    string writeResult = PerformWrite(address, (OperandTypes)cmbRegistrType.SelectedItem, new object[] { txtSet.Text });
                     Disconnect();
                     if (writeResult != string.Empty)
                         System.Windows.MessageBox.Show(writeResult);
